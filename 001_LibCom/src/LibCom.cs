@@ -22,7 +22,7 @@ namespace DALRIVIO.LibCom
 		{
 			Config.ConfigPath p = ListToPath(path);
 			byte[] buf = null;
-			if (path != null)
+			if (p != null)
 				buf = Config.Read(conn, p);
             
 			if (buf != null)
@@ -46,7 +46,7 @@ namespace DALRIVIO.LibCom
 		{
 			Config.ConfigPath p = ListToPath(path);
 			int res = -1;
-			if (path != null)
+			if (p != null)
 				res = Config.Delete(conn, p);
 			if (res != 0)
 				return false;
@@ -214,7 +214,7 @@ namespace DALRIVIO.LibCom
 		{
 			Config.ConfigPath p = ListToPath(path);
              byte[] buf = null;
-			if (path != null)
+			if (p != null)
 				buf = Status.Read(conn, p);
              if (buf != null)
 				return HexStr(buf);

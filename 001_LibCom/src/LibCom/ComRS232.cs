@@ -31,7 +31,7 @@ namespace DALRIVIO.LibCom
     //---------------------------------------------
     protected override int CheckDataCRC(byte[] buffer, int offset, int datalen)
     {
-      return CRC.CRC16(buffer, offset + 10, datalen + 2);
+      return CRC.CRC16(buffer, offset, datalen + 2);
     }
     //---------------------------------------------
     public override int Read(byte[] buffer, int offset, int count, int timeout)

@@ -180,7 +180,7 @@ namespace OBLARIA.MellaLix
                     // timeout
                     int timeout = Math.Max(0, researchTimeout - (int)duration.TotalMilliseconds);
 
-                    count = broadcastCom.Read(recv_buf, 0, 20, timeout, ref addrInfo);
+                    count = broadcastCom.Read(recv_buf, 0, 20, timeout, out addrInfo);
 
                     if (count >= 18)
                     {

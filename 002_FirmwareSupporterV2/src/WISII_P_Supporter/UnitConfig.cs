@@ -141,7 +141,7 @@ namespace OBLARIA.MellaLix
             Req.Timeout = 5000;
             try
             {
-                Req.GetResponse();
+                Req.GetResponse().Close();
             }
             catch (Exception) { }
         }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using DALRIVIO.LibCom.Config;
+using static DALRIVIO.LibCom.Wrappers.Config;
 
 namespace DALRIVIO.LibCom.Wrappers
 {

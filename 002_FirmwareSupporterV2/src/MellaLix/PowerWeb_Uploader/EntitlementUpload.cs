@@ -101,7 +101,7 @@ namespace OBLARIA.MellaLix
                         byte[] serialRes;
                         ComTCP tcp_com = new ComTCP(u.IP);
                         tcp_com.Timeout = 10000;
-                        tcp_com.Command((ushort)Command.GetSerialNo, 0, null, 0, 0, out serialRes);
+                        tcp_com.Command((ushort)Command.GetSerialNo, 0, null, 0, 0, out serialRes, true);
                         if ((serialRes != null) && (serialRes.Length == 8) && (BCD.BCD2String(serialRes, 0, 8) == u.Serial))
                         {
                             StateUpdated(this, new UploadLog.StateUpdatedEvtArgs(u.Serial, "Verifying serial... done",

@@ -4,7 +4,7 @@ using System.Text;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Collections.Generic;
-using LibCom;
+using DALRIVIO.LibCom;
 
 namespace OBLARIA.MellaLix
 {
