@@ -120,7 +120,7 @@ namespace Tests
             Assert.Equal("Complete", run.States[Lan.B.Serial]);
             Assert.Equal(3000, Lan.B.Packages[packages].Length);
             Assert.Equal(reboots + 1, Lan.B.Reboots);
-            Assert.Contains(Lan.A.Serial + " Verifying product id... failed! (unsupported product)", run.All);
+            Assert.Equal("Verifying product id... failed! (unsupported product)", run.States[Lan.A.Serial]);
             Assert.Empty(Lan.A.Packages);
             Assert.Equal("Verifying serial... failed!", run.States["1190000000000009"]);
             Assert.Equal("Reading file /nonexistent/package.bin failed", run.States[Lan.D.Serial]);

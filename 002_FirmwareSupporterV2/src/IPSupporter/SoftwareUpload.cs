@@ -184,7 +184,7 @@ namespace OBLARIA.MellaLix
                 }
 
                 // Read file from disk
-                StateUpdated(this, new UploadLog.StateUpdatedEvtArgs(unit.Serial, "Reading files...", UploadLog.StateUpdatedEvtArgs.ItemStatus.Normal));
+                if (!error) StateUpdated(this, new UploadLog.StateUpdatedEvtArgs(unit.Serial, "Reading files...", UploadLog.StateUpdatedEvtArgs.ItemStatus.Normal));
                 foreach (String file in unit.UploadFiles)
                 {
                     try

@@ -952,13 +952,13 @@ namespace OBLARIA.MellaLix
                         List<string> fileList = new List<string>();
                         if (!chkDownloadEnt.Checked)
                         {
-                            fileList.Add(txtEntitlementFile.Text + "\\" + item.SubItems[SERIAL_INDEX].Text + ".ent");
+                            fileList.Add(Path.Combine(txtEntitlementFile.Text, item.SubItems[SERIAL_INDEX].Text + ".ent"));
 
                             FileAttributes attr = File.GetAttributes(txtEntitlementFile.Text);
 
                             if ((attr & FileAttributes.Directory) == FileAttributes.Directory)
                             {
-                                string[] wildcardEntFiles = Directory.GetFiles(txtEntitlementFile.Text + "\\", item.SubItems[SERIAL_INDEX].Text + "_*.ent");
+                                string[] wildcardEntFiles = Directory.GetFiles(txtEntitlementFile.Text, item.SubItems[SERIAL_INDEX].Text + "_*.ent");
                                 foreach (string file in wildcardEntFiles)
                                 {
                                     fileList.Add(file);
