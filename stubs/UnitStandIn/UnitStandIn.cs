@@ -306,36 +306,34 @@ namespace UnitStandIn
 
         private void Serve(HttpListenerContext context)
         {
+            string path = context.Request.Url.AbsolutePath;
+            string page = "<html><body><p>Not found</p></body></html>";
+            int code = 404;
+            if (context.Request.HttpMethod == "POST" && path == "/upload.html")
             {
-                string path = context.Request.Url.AbsolutePath;
-                string page = "<html><body><p>Not found</p></body></html>";
-                int code = 404;
-                if (context.Request.HttpMethod == "POST" && path == "/upload.html")
-                {
-                    byte[] package = FilePart(context.Request);
-                    bool empty = package == null || package.Length == 0;
-                    if (!empty)
-                        lock (this)
-                            Packages.Add(package);
-                    page = "<html xmlns=\"http://www.w3.org/1999/xhtml\"><body><p><span id=\"statuscode\">" + (empty ? "1" : "0")
-                        + "</span><span id=\"description\">" + (empty ? "Empty package" : "Package stored") + "</span></p></body></html>";
-                    code = 200;
-                    Log("upload " + (package == null ? 0 : package.Length) + " bytes", empty ? "refused, empty" : "stored");
-                }
-                else if (path == "/reboot.html" || (path == "/info.html" && context.Request.QueryString["doreset"] == "1"))
-                {
-                    Interlocked.Increment(ref Reboots);
-                    page = "";
-                    code = 200;
-                    context.Response.KeepAlive = false; // a rebooting unit drops its connections
-                    Log("GET " + context.Request.Url.PathAndQuery, "reboot " + Reboots);
-                }
-                byte[] bytes = Encoding.UTF8.GetBytes(page);
-                context.Response.StatusCode = code;
-                context.Response.ContentType = "application/xhtml+xml";
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
+                byte[] package = FilePart(context.Request);
+                bool empty = package == null || package.Length == 0;
+                if (!empty)
+                    lock (this)
+                        Packages.Add(package);
+                page = "<html xmlns=\"http://www.w3.org/1999/xhtml\"><body><p><span id=\"statuscode\">" + (empty ? "1" : "0")
+                    + "</span><span id=\"description\">" + (empty ? "Empty package" : "Package stored") + "</span></p></body></html>";
+                code = 200;
+                Log("upload " + (package == null ? 0 : package.Length) + " bytes", empty ? "refused, empty" : "stored");
             }
+            else if (path == "/reboot.html" || (path == "/info.html" && context.Request.QueryString["doreset"] == "1"))
+            {
+                Interlocked.Increment(ref Reboots);
+                page = "";
+                code = 200;
+                context.Response.KeepAlive = false; // a rebooting unit drops its connections
+                Log("GET " + context.Request.Url.PathAndQuery, "reboot " + Reboots);
+            }
+            byte[] bytes = Encoding.UTF8.GetBytes(page);
+            context.Response.StatusCode = code;
+            context.Response.ContentType = "application/xhtml+xml";
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            context.Response.Close();
         }
 
         // the contents of the multipart field "filename"
