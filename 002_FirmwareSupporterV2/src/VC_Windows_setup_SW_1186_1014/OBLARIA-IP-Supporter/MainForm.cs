@@ -410,7 +410,7 @@ namespace OBLARIA.MellaLix
                                 }
 
                                 // Force entry as static
-                                if (STATIC_ENTRY_INDEX < len)
+                                if (STATIC_ENTRY_INDEX < NUM_VALUES)
                                 {
                                     sub[STATIC_ENTRY_INDEX] = "true";
                                 }
@@ -562,7 +562,7 @@ namespace OBLARIA.MellaLix
 
         private void helpContentsMenuBarMenuItem_Click(object sender, EventArgs e)
         {
-            String currentDirectory = Directory.GetCurrentDirectory() + "\\" + HELP_FILE_NAME;
+            String currentDirectory = Path.Combine(Directory.GetCurrentDirectory(), HELP_FILE_NAME);
             try
             {
                 if (!File.Exists(currentDirectory))
