@@ -28,6 +28,9 @@ namespace Tests
             Assert.Equal(0, x.Command3(10, 0, "010007"));
             Assert.Equal("0B", x.Reply);
             Assert.Equal(0, x.Command4(10, 0, "010007", 1));
+            Assert.Equal("0B", x.Reply);
+            Assert.Equal(0, x.Command3(1, 0, ""));
+            Assert.Equal(unit.Serial, x.Reply);
             Assert.Equal("DC050000", x.IntToString(1500));
             Assert.Equal("0000803F", x.FloatToString(1));
             Assert.NotEqual(0, x.Command(999, 0));
@@ -38,6 +41,7 @@ namespace Tests
             Assert.Equal(0, x.Command(1, 0));
             Assert.True(x.IsConnected);
             x.Close();
+            Assert.False(x.IsConnected);
         }
 
         [Fact]
@@ -117,6 +121,7 @@ namespace Tests
             ActiveX x = Connect("TCP");
             Assert.Equal("3\n", x.LuaCommand("print(1 + 2)"));
             Assert.Equal("say \"hi\"\n10\n", x.LuaLoadCode("print('say \"hi\"')\r\nx = 5\nprint(x * 2)"));
+            Assert.Equal("a\\b\n", x.LuaLoadCode("print('a\\\\b')"));
             x.Close();
         }
 
@@ -144,6 +149,37 @@ namespace Tests
             Assert.False(x.ConfigDelete(tooLong));
             Assert.Equal("", x.StatusRead(tooLong));
             x.Close();
+        }
+
+        [Fact]
+        public void TcpTakesSplitRepliesAndNoiseAndFailsOnAGoneUnit()
+        {
+            // unframed log text, more than the 32768 bytes Com keeps of it, before the answer to module 2
+            byte[] noise = Encoding.ASCII.GetBytes(string.Concat(Enumerable.Repeat("boot: log line\r\n", 2100)));
+            Peer peer = new Peer("127.0.0.20", request =>
+            {
+                byte[] frame = Peer.Frame(request, new byte[] { 1, 2, 3, 4, 5, 6 });
+                if (Endian.BE.Read16(request, 0) == 2)
+                    return new[] { noise, frame };
+                return new[] { frame.Take(12).ToArray(), frame.Skip(12).Take(2).ToArray(), frame.Skip(14).ToArray() };
+            });
+
+            ActiveX x = new ActiveX();
+            Assert.True(x.Init("TCP", "127.0.0.20"));
+            Assert.Equal(0, x.Command(1, 0));
+            Assert.Equal("010203040506", x.Reply);
+
+            Com com = new ComTCP("127.0.0.20");
+            com.Timeout = 10000;
+            byte[] reply;
+            Assert.Equal(0, com.Command(2, 0, out reply));
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6 }, reply);
+
+            // the unit is gone: the reconnect fails, the command with it
+            x.ReInitOnFailure = true;
+            peer.Dispose();
+            Assert.Equal(-1, x.Command(1, 0));
+            Assert.False(x.IsConnected);
         }
 
         [Fact]

@@ -105,6 +105,9 @@ namespace Tests
         {
             string package = TempFile("package.bin", 3000);
             int packages = Lan.B.Packages.Count, reboots = Lan.B.Reboots;
+            // a unit that answers its serial on port 2603 but takes no upload
+            byte[] serial = { 0x11, 0x90, 0, 0, 0, 0, 0, 0x21 };
+            Peer noHttp = new Peer("127.0.0.21", request => new[] { Peer.Frame(request, serial) });
             Run run = new Run();
             SoftwareUpload upload = new SoftwareUpload(new List<SoftwareUpload.Unit>
             {
@@ -112,10 +115,13 @@ namespace Tests
                 new SoftwareUpload.Unit(Lan.A.Serial, Lan.A.Address.ToString(), false, new List<string> { package }),
                 new SoftwareUpload.Unit("1190000000000009", Lan.B.Address.ToString(), false, new List<string> { package }),
                 new SoftwareUpload.Unit(Lan.D.Serial, Lan.D.Address.ToString(), false, new List<string> { "/nonexistent/package.bin" }),
+                new SoftwareUpload.Unit("1190000000000098", "127.0.0.98", false, new List<string> { package }),
+                new SoftwareUpload.Unit("1190000000000021", "127.0.0.21", false, new List<string> { package }),
             });
             upload.StateUpdated += run.Update;
             upload.RunEnded += run.Done;
             run.Start(upload.StartUpload);
+            noHttp.Dispose();
 
             Assert.Equal("Complete", run.States[Lan.B.Serial]);
             Assert.Equal(3000, Lan.B.Packages[packages].Length);
@@ -124,6 +130,8 @@ namespace Tests
             Assert.Empty(Lan.A.Packages);
             Assert.Equal("Verifying serial... failed!", run.States["1190000000000009"]);
             Assert.Equal("Reading file /nonexistent/package.bin failed", run.States[Lan.D.Serial]);
+            Assert.Equal("Verifying serial... failed!", run.States["1190000000000098"]);
+            Assert.Equal("Uploading file... connection failed", run.States["1190000000000021"]);
             Assert.Equal(packages + 1, Lan.B.Packages.Count);
 
             // the unit answers a non-zero statuscode
@@ -145,6 +153,7 @@ namespace Tests
             {
                 new EntitlementUpload.Unit(Lan.B.Serial, Lan.B.Address.ToString(), false, new List<string> { ent }),
                 new EntitlementUpload.Unit(Lan.D.Serial, Lan.D.Address.ToString(), true, new List<string>()),
+                new EntitlementUpload.Unit("1190000000000098", "127.0.0.98", false, new List<string> { ent }),
             });
             upload.StateUpdated += run.Update;
             upload.RunEnded += run.Done;
@@ -155,6 +164,7 @@ namespace Tests
             Assert.Equal(reboots + 1, Lan.B.Reboots);
             // the licence server cannot be reached from the private network
             Assert.Equal("Reading from server... failed!", run.States[Lan.D.Serial]);
+            Assert.Equal("Verifying serial... failed!", run.States["1190000000000098"]);
         }
 
         [Fact]
@@ -197,11 +207,11 @@ namespace Tests
 
             // as MainForm's column click: a new column first, then the same again
             sorter.ByColumn = 1;
-            list.Sorting = SortOrder.Descending;
+            list.Sorting = SortOrder.Ascending;
             list.Sort();
             Assert.Equal(new[] { "127.0.0.2", "127.0.0.3", "127.0.0.4" }, list.Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text));
             Assert.Equal(1, sorter.LastSort);
-            list.Sorting = SortOrder.Ascending;
+            list.Sorting = SortOrder.Descending;
             list.Sort();
             Assert.Equal(new[] { "127.0.0.4", "127.0.0.3", "127.0.0.2" }, list.Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text));
         }

@@ -349,6 +349,7 @@ namespace DALRIVIO.LibCom
 
 				conn = null;
 			}
+			type = "";
 		}
 
 		public bool IsConnected
@@ -384,6 +385,7 @@ namespace DALRIVIO.LibCom
 					StringToByteArray(value, out b);
 					if (b != null)
 					{
+						((ComUDP)conn).Dispose();
 						conn = new ComUDP(target, b);
 						Array.Copy(b, deviceId, Math.Min(deviceId.Length, b.Length));
 					}
@@ -417,7 +419,7 @@ namespace DALRIVIO.LibCom
 			reply = null;
 			byte[] d;
 			StringToByteArray(data, out d);
-			return conn.Command((ushort)module, (ushort)command, d, 0, d.Length, out reply, true);
+			return conn.Command((ushort)module, (ushort)command, d, 0, d == null ? 0 : d.Length, out reply, true);
 		}
 
 		public int Command4(float module, float command, string data, float WaitForData)
@@ -425,9 +427,9 @@ namespace DALRIVIO.LibCom
 			if (conn == null)
 				return -1;
 			reply = null;
-			byte[] d, r;
+			byte[] d;
 			StringToByteArray(data, out d);
-			return conn.Command((ushort)module, (ushort)command, d, 0, d.Length, out r, (WaitForData != 0));
+			return conn.Command((ushort)module, (ushort)command, d, 0, d == null ? 0 : d.Length, out reply, (WaitForData != 0));
 		}
 
 		public string IntToString(float number)
@@ -481,7 +483,7 @@ namespace DALRIVIO.LibCom.Wrappers
 		public static string LoadCode(Com com, string code)
 		{
 			byte[] reply, codeBytes;
-			string command = "loadstring(\"" + code.Replace("\"", "\\\"").Replace("\n", "\\n").Replace("\r", "") + "\")()";
+			string command = "loadstring(\"" + code.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n").Replace("\r", "") + "\")()";
 			int result;
 			System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
             
@@ -681,7 +683,7 @@ namespace DALRIVIO.LibCom
 							if (l > 0)
 							{
 								// msg has data contents
-								if (count - i < this.MsgLength(l))
+								while (count - i < this.MsgLength(l) && spent.TotalMilliseconds < timeout)
 								{
 									// wait for more data
 									spent = DateTime.Now - start;
@@ -713,7 +715,7 @@ namespace DALRIVIO.LibCom
 								if (i != 0)
 								{
 									Array.Copy(buffer, 0, extra, extracount, Math.Min(extra.Length - extracount, i));
-									extracount += i;
+									extracount = Math.Min(extra.Length, extracount + i);
 								}
 
 								header = new byte[10];
@@ -727,7 +729,7 @@ namespace DALRIVIO.LibCom
 					}
 					// log at least the last 9 not checked bytes
 					Array.Copy(buffer, 0, extra, extracount, Math.Min(extra.Length - extracount, count - 9));
-					extracount += (count - 9);
+					extracount = Math.Min(extra.Length, extracount + count - 9);
 					Array.Copy(buffer, count - 9, buffer, 0, 9);
 					count = 9;
 				}
@@ -738,7 +740,7 @@ namespace DALRIVIO.LibCom
 			if (timeout == 1 && count > 0)
 			{
 				Array.Copy(buffer, 0, extra, extracount, Math.Min(extra.Length - extracount, count));
-				extracount += count;
+				extracount = Math.Min(extra.Length, extracount + count);
 				count = 0;
 			}
 
@@ -785,7 +787,15 @@ namespace DALRIVIO.LibCom
 		public ComTCP(string hostname)
 		{
 			conn = new System.Net.Sockets.TcpClient();
-			conn.Connect(hostname, COM_TCPIP_PORT);
+			try
+			{
+				conn.Connect(hostname, COM_TCPIP_PORT);
+			}
+			catch (Exception)
+			{
+				conn.Close();
+				throw;
+			}
 			this.hostname = hostname;
 		}
 		#endregion " Constructor, Destructor "
@@ -817,7 +827,14 @@ namespace DALRIVIO.LibCom
 			GC.Collect();
 			readFailed = false;
 			conn = new System.Net.Sockets.TcpClient();
-			conn.Connect(hostname, COM_TCPIP_PORT);
+			try
+			{
+				conn.Connect(hostname, COM_TCPIP_PORT);
+			}
+			catch (Exception e)
+			{
+				System.Diagnostics.Trace.WriteLine(e.Message);
+			}
 		}
         #endregion " ReInit "
         #region " IsConnected "

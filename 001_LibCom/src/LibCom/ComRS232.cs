@@ -51,6 +51,8 @@ namespace DALRIVIO.LibCom
       catch (Exception e)
       {
         System.Diagnostics.Trace.WriteLine(e.Message);
+        if (!(e is TimeoutException))
+          comError = true;
       }
       return realRead;
     }

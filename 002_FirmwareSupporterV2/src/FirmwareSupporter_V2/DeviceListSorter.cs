@@ -41,8 +41,8 @@ namespace OBLARIA.MellaLix
 			if (!(o2 is ListViewItem))
 				return 0;
 
-			ListViewItem lvi1 = (ListViewItem)o2;
-			ListViewItem lvi2 = (ListViewItem)o1;
+			ListViewItem lvi1 = (ListViewItem)o1;
+			ListViewItem lvi2 = (ListViewItem)o2;
 
             String str1 = lvi1.SubItems[ByColumn].Text;
 			String str2 = lvi2.SubItems[ByColumn].Text;

@@ -158,6 +158,9 @@ namespace OBLARIA.MellaLix
                 }
                 catch (Exception)
                 {
+                    // progress update
+                    StateUpdated(this, new UploadLog.StateUpdatedEvtArgs(unit.Serial, "Verifying serial... failed!", UploadLog.StateUpdatedEvtArgs.ItemStatus.Error));
+
                     error = true;
                 }
             }
@@ -227,7 +230,7 @@ namespace OBLARIA.MellaLix
                 {
                     // perform upload 
                     String error_message = null;
-                    retVal = UploadSoftwareFile(upFiles[i], unit.IP, out error_message);
+                    retVal = UploadSoftwareFile(upFiles[i], Path.GetFileName(unit.UploadFiles[i]), unit.IP, out error_message);
 
                     switch (retVal)
                     {
@@ -278,7 +281,7 @@ namespace OBLARIA.MellaLix
         /**
          * Uploads one single software file to the unit
          */
-        int UploadSoftwareFile(byte[] file, String ipAddress, out String error)
+        int UploadSoftwareFile(byte[] file, String fileName, String ipAddress, out String error)
         {
             String reply;
             String url = "http://" + ipAddress + "/upload.html";
@@ -287,7 +290,7 @@ namespace OBLARIA.MellaLix
             NameValueCollection post_data = new NameValueCollection();
 
             // upload file
-            int result = HttpUploadFile(url, file, "filename", "application/octet-stream", post_data, out reply);
+            int result = HttpUploadFile(url, file, fileName, "filename", "application/octet-stream", post_data, out reply);
 
             if (result != 0)
             {
@@ -383,22 +386,20 @@ namespace OBLARIA.MellaLix
             }
 
             globalDataMutex.ReleaseMutex();
-
-            Thread.CurrentThread.Abort();
-
         }
 
         /**
          * This function gets called to upload data via http
          * @param url          The URL to upload the data
          * @param file         The file
+         * @param fileName     The name the file is sent under
          * @param paramName    The name of the parameter used to send the filename
          * @param contentType  The header field content type, e.g. "application/octet-stream"
          * @param nvc          The contents of POST if some fields required
          * @param reply        The response of the server (if there was no error)
          * @return errorcode   0 if succesful, else -1
          */
-        static int HttpUploadFile(string url, byte[] file, string paramName, string contentType, System.Collections.Specialized.NameValueCollection nvc, out String reply)
+        static int HttpUploadFile(string url, byte[] file, string fileName, string paramName, string contentType, System.Collections.Specialized.NameValueCollection nvc, out String reply)
         {
             reply = "";
             string boundary = "---------------------------" + DateTime.Now.Ticks.ToString("x");
@@ -409,27 +410,29 @@ namespace OBLARIA.MellaLix
             wr.KeepAlive = true;
             wr.Credentials = System.Net.CredentialCache.DefaultCredentials;
             wr.Timeout = wr.ReadWriteTimeout = 20 * 60 * 1000;
-            System.IO.Stream rs = wr.GetRequestStream();
-            string formdataTemplate = "Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}";
-            foreach (string key in nvc.Keys)
-            {
-                string formitem = string.Format(formdataTemplate, key, nvc[key]);
-                byte[] formitembytes = System.Text.Encoding.UTF8.GetBytes(formitem);
-                rs.Write(boundarybytes, 0, boundarybytes.Length);
-                rs.Write(formitembytes, 0, formitembytes.Length);
-            }
-            rs.Write(boundarybytes, 0, boundarybytes.Length);
-            string headerTemplate = "Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n";
-            string format = string.Format(headerTemplate, paramName, file, contentType);
-            byte[] formitembytes2 = System.Text.Encoding.UTF8.GetBytes(format);
-            rs.Write(formitembytes2, 0, formitembytes2.Length);
-            rs.Write(file, 0, file.Length);
-            byte[] trailer = System.Text.Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n");
-            rs.Write(trailer, 0, trailer.Length);
-            rs.Close();
             WebResponse wresp = null;
             try
             {
+                using (System.IO.Stream rs = wr.GetRequestStream())
+                {
+                    string formdataTemplate = "Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}";
+                    foreach (string key in nvc.Keys)
+                    {
+                        string formitem = string.Format(formdataTemplate, key, nvc[key]);
+                        byte[] formitembytes = System.Text.Encoding.UTF8.GetBytes(formitem);
+                        rs.Write(boundarybytes, 0, boundarybytes.Length);
+                        rs.Write(formitembytes, 0, formitembytes.Length);
+                    }
+                    rs.Write(boundarybytes, 0, boundarybytes.Length);
+                    string headerTemplate = "Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n";
+                    string format = string.Format(headerTemplate, paramName, fileName, contentType);
+                    byte[] formitembytes2 = System.Text.Encoding.UTF8.GetBytes(format);
+                    rs.Write(formitembytes2, 0, formitembytes2.Length);
+                    rs.Write(file, 0, file.Length);
+                    byte[] trailer = System.Text.Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n");
+                    rs.Write(trailer, 0, trailer.Length);
+                    rs.Close();
+                }
                 wresp = wr.GetResponse();
                 Stream s2 = wresp.GetResponseStream();
                 StreamReader sr = new StreamReader(s2);
@@ -446,6 +449,8 @@ namespace OBLARIA.MellaLix
             }
             finally
             {
+                if (wresp != null)
+                    wresp.Close();
                 wr = null;
             }
             return 0;

@@ -116,6 +116,8 @@ namespace OBLARIA.MellaLix
                     }
                     catch (Exception)
                     {
+                        StateUpdated(this, new UploadLog.StateUpdatedEvtArgs(u.Serial, "Verifying serial... failed!",
+                                                                             UploadLog.StateUpdatedEvtArgs.ItemStatus.Error));
                         done = true;
                     }
                 }
@@ -247,16 +249,17 @@ namespace OBLARIA.MellaLix
         {
             byte[] responseBuffer = new byte[32768];
 
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(LIST_ENT_BASE_URL + @"serial=" + serial);
-            request.Timeout = 10000;
-
             for (int retryCount = 0; retryCount < 2; retryCount++)
             {
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(LIST_ENT_BASE_URL + @"serial=" + serial);
+                request.Timeout = 10000;
+
                 try
                 {
                     WebResponse response = request.GetResponse();
                     Stream responseStream = response.GetResponseStream();
 
+                    using (response)
                     using (MemoryStream ms = new MemoryStream())
                     {
                         int count = 1;
@@ -299,13 +302,16 @@ namespace OBLARIA.MellaLix
                             byte[] ent = DownloadEntitlement(serial, sequence.ToString());
                             if (ent != null)
                                 entFiles.Add(ent);
+                            else
+                                throw new WebException("Entitlement " + sequence + " not downloaded");
                         }
                     }
                 }
             }
             catch (Exception)
             {
-                
+                // no partial list
+                entFiles.Clear();
             }
         }
 
@@ -313,16 +319,17 @@ namespace OBLARIA.MellaLix
         {
             byte[] responseBuffer = new byte[32768];
 
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(GET_ENT_BASE_URL + @"serial=" + serial + @"&sequence=" + seq);
-            request.Timeout = 10000;
-
             for (int retryCount = 0; retryCount < 2; retryCount++)
             {
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(GET_ENT_BASE_URL + @"serial=" + serial + @"&sequence=" + seq);
+                request.Timeout = 10000;
+
                 try
                 {
                     WebResponse response = request.GetResponse();
                     Stream responseStream = response.GetResponseStream();
 
+                    using (response)
                     using (MemoryStream ms = new MemoryStream())
                     {
                         int count = responseStream.Read(responseBuffer, 0, responseBuffer.Length);
@@ -378,7 +385,6 @@ namespace OBLARIA.MellaLix
 
                 globalDataMutex.ReleaseMutex();
             }
-            Thread.CurrentThread.Abort();
         }
         #endregion
         #region Class Variables

@@ -312,7 +312,7 @@ namespace OBLARIA.MellaLix
             else
             {
                 sorter.ByColumn = e.Column;
-                listItems.Sorting = SortOrder.Descending;
+                listItems.Sorting = SortOrder.Ascending;
             }
 
             listItems.Sort();
@@ -375,12 +375,13 @@ namespace OBLARIA.MellaLix
         {
             if (importListDialog.ShowDialog() == DialogResult.OK)
             {
+                StreamReader sr = null;
                 try
                 {
                     Stream importStream = importListDialog.OpenFile();
                     String line;
 
-                    StreamReader sr = new StreamReader(importStream);
+                    sr = new StreamReader(importStream);
                     while ((line = sr.ReadLine()) != null)
                     {
                         // serial; IP address; nname; location; desc
@@ -425,6 +426,12 @@ namespace OBLARIA.MellaLix
                 }
                 catch (Exception)
                 {
+                    MessageBox.Show("Failed to import the list", "Import failed", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+                finally
+                {
+                    if (sr != null)
+                        sr.Close();
                 }
             }
         }
@@ -438,34 +445,36 @@ namespace OBLARIA.MellaLix
             {
                 try
                 {
-                    exportStream = exportListDialog.OpenFile();
-
-                    foreach (ListViewItem item in listItems.Items)
+                    using (exportStream = exportListDialog.OpenFile())
                     {
-                        bool firstItem = true;
-                        String line = "";
-                        foreach (ListViewItem.ListViewSubItem subItem in item.SubItems)
+                        foreach (ListViewItem item in listItems.Items)
                         {
-                            if (firstItem)
+                            bool firstItem = true;
+                            String line = "";
+                            foreach (ListViewItem.ListViewSubItem subItem in item.SubItems)
                             {
-                                line += subItem.Text;
-                                firstItem = false;
+                                if (firstItem)
+                                {
+                                    line += subItem.Text;
+                                    firstItem = false;
+                                }
+                                else
+                                {
+                                    line += ";" + subItem.Text;
+                                }
                             }
-                            else
-                            {
-                                line += ";" + subItem.Text;
-                            }
+                            line += "\r\n";
+                            byte[] wrBuf = encoding.GetBytes(line);
+                            exportStream.Write(wrBuf, 0, wrBuf.Length);
                         }
-                        line += "\r\n";
-                        byte[] wrBuf = encoding.GetBytes(line);
-                        exportStream.Write(wrBuf, 0, wrBuf.Length);
-                    }
 
-                    exportStream.Flush();
-                    exportStream.Close();
+                        exportStream.Flush();
+                        exportStream.Close();
+                    }
                 }
                 catch (Exception)
                 {
+                    MessageBox.Show("Failed to export the list", "Export failed", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
         }
@@ -500,7 +509,7 @@ namespace OBLARIA.MellaLix
                         ListViewItem item = new ListViewItem(new string[NUM_VALUES]);
                         listItems.Items.Add(item);
                         updateListItem(item, serial, ip, true);
-                        updateListItemExtendedInfo(item, name, loc, desc, "", "", "false");
+                        updateListItemExtendedInfo(item, name, loc, desc, "", "", "False");
                     }
                 }
             }
