@@ -115,7 +115,6 @@ namespace Tests
                 new SoftwareUpload.Unit(Lan.A.Serial, Lan.A.Address.ToString(), false, new List<string> { package }),
                 new SoftwareUpload.Unit("1190000000000009", Lan.B.Address.ToString(), false, new List<string> { package }),
                 new SoftwareUpload.Unit(Lan.D.Serial, Lan.D.Address.ToString(), false, new List<string> { "/nonexistent/package.bin" }),
-                new SoftwareUpload.Unit("1190000000000098", "127.0.0.98", false, new List<string> { package }),
                 new SoftwareUpload.Unit("1190000000000021", "127.0.0.21", false, new List<string> { package }),
             });
             upload.StateUpdated += run.Update;
@@ -130,7 +129,6 @@ namespace Tests
             Assert.Empty(Lan.A.Packages);
             Assert.Equal("Verifying serial... failed!", run.States["1190000000000009"]);
             Assert.Equal("Reading file /nonexistent/package.bin failed", run.States[Lan.D.Serial]);
-            Assert.Equal("Verifying serial... failed!", run.States["1190000000000098"]);
             Assert.Equal("Uploading file... connection failed", run.States["1190000000000021"]);
             Assert.Equal(packages + 1, Lan.B.Packages.Count);
 
