@@ -37,7 +37,7 @@ namespace OBLARIA.MellaLix
             this.columnHeaderSerial = new System.Windows.Forms.ColumnHeader();
             this.columnHeaderIP = new System.Windows.Forms.ColumnHeader();
             this.columnHeaderName = new System.Windows.Forms.ColumnHeader();
-            this.columnHeaderLocaction = new System.Windows.Forms.ColumnHeader();
+            this.columnHeaderLocation = new System.Windows.Forms.ColumnHeader();
             this.columnHeaderDescription = new System.Windows.Forms.ColumnHeader();
             this.listViewContextMenu = new System.Windows.Forms.ContextMenuStrip(this.components);
             this.addModuleContextMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -112,7 +112,7 @@ namespace OBLARIA.MellaLix
             this.columnHeaderSerial,
             this.columnHeaderIP,
             this.columnHeaderName,
-            this.columnHeaderLocaction,
+            this.columnHeaderLocation,
             this.columnHeaderDescription});
             this.listItems.ContextMenuStrip = this.listViewContextMenu;
             this.listItems.FullRowSelect = true;
@@ -143,10 +143,10 @@ namespace OBLARIA.MellaLix
             this.columnHeaderName.Text = "Name";
             this.columnHeaderName.Width = 116;
             // 
-            // columnHeaderLocaction
+            // columnHeaderLocation
             // 
-            this.columnHeaderLocaction.Text = "Location";
-            this.columnHeaderLocaction.Width = 116;
+            this.columnHeaderLocation.Text = "Location";
+            this.columnHeaderLocation.Width = 116;
             // 
             // columnHeaderDescription
             // 
@@ -728,7 +728,7 @@ namespace OBLARIA.MellaLix
         private System.Windows.Forms.OpenFileDialog softwareFileDialog;
         private System.Windows.Forms.CheckBox chkUploadReboot;
         private System.Windows.Forms.ColumnHeader columnHeaderName;
-        private System.Windows.Forms.ColumnHeader columnHeaderLocaction;
+        private System.Windows.Forms.ColumnHeader columnHeaderLocation;
         private System.Windows.Forms.ColumnHeader columnHeaderDescription;
         private System.Windows.Forms.ToolStripMenuItem copySerialContextMenuItem;
         private System.Windows.Forms.ToolStripMenuItem copyIpContextMenuItem;

@@ -103,7 +103,7 @@ namespace OBLARIA.MellaLix
                     List<BroadcastDiscovery.DeviceEntry> entries = kvp.Value;
 
                     ListViewItem item = null;
-                    BroadcastDiscovery.DeviceEntry entryLinkLocal = null;
+                    BroadcastDiscovery.DeviceEntry chosenEntry = null;
 
                     // First check if there's a list item with the same serial number
                     foreach (ListViewItem lvItem in listItems.Items)
@@ -120,16 +120,16 @@ namespace OBLARIA.MellaLix
                                 {
                                     if (!entry.isLinkLocalAddr && entry.addr.ToString().Equals(selectedIPAddr))
                                     {
-                                        entryLinkLocal = entry;
+                                        chosenEntry = entry;
                                         break;
                                     }
                                 }
                             }
-                            if (entryLinkLocal == null && entries != null)
+                            if (chosenEntry == null && entries != null)
                             {
                                 foreach (BroadcastDiscovery.DeviceEntry entry in entries)
                                 {
-                                    entryLinkLocal = entry;
+                                    chosenEntry = entry;
                                     if (!entry.isLinkLocalAddr) break;
                                 }
                             }
@@ -142,7 +142,7 @@ namespace OBLARIA.MellaLix
                     {
                         foreach (BroadcastDiscovery.DeviceEntry entry in entries)
                         {
-                            entryLinkLocal = entry;
+                            chosenEntry = entry;
                             if (!entry.isLinkLocalAddr) break;
                         }
                     }
@@ -154,12 +154,12 @@ namespace OBLARIA.MellaLix
                         listItems.Items.Add(item);
                     }
 
-                    updateListItem(item, entryLinkLocal, false);
+                    updateListItem(item, chosenEntry, false);
 
                     // Ask for extended info for the unit
-                    if (entryLinkLocal != null)
+                    if (chosenEntry != null)
                     {
-                        discover.GetExtendedInfo(serial, entryLinkLocal.addr);
+                        discover.GetExtendedInfo(serial, chosenEntry.addr);
                     }
                 }
             }
@@ -571,10 +571,10 @@ namespace OBLARIA.MellaLix
 
         private void helpContentsMenuBarMenuItem_Click(object sender, EventArgs e)
         {
-            String currentDirectory = Path.Combine(Directory.GetCurrentDirectory(), HELP_FILE_NAME);
+            String helpFile = Path.Combine(Directory.GetCurrentDirectory(), HELP_FILE_NAME);
             try
             {
-                if (!File.Exists(currentDirectory))
+                if (!File.Exists(helpFile))
                 {
                     MessageBox.Show("Unable to display help file. File is missing.", "Unable to display help!", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
@@ -585,7 +585,7 @@ namespace OBLARIA.MellaLix
             }
             try
             {
-                Help.ShowHelp(this, currentDirectory);
+                Help.ShowHelp(this, helpFile);
             }
             catch (Exception)
             {
