@@ -161,7 +161,7 @@ namespace OBLARIA.MellaLix
             }
 
             // prepare the command
-            Endian.BE.Write16(command_buf, 0, 1);
+            Endian.BE.Write16(command_buf, 0, (ushort)Command.GetSerialNo);
             Endian.BE.Write16(command_buf, 2, 0);
             command_buf[6] = 0;
             command_buf[7] = 0;

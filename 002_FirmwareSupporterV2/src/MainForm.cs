@@ -749,10 +749,10 @@ namespace OBLARIA.MellaLix
             if (enable && item != null)
             {
                 chkDynamicIP.Enabled = true;
-                txtIPAddress.Text = item.SubItems[1].Text;
-                txtNetmask.Text = item.SubItems[5].Text;
-                txtGateway.Text = item.SubItems[6].Text;
-                if (item.SubItems[7].Text == "True") chkDynamicIP.Checked = true;
+                txtIPAddress.Text = item.SubItems[IP_INDEX].Text;
+                txtNetmask.Text = item.SubItems[NETMASK_INDEX].Text;
+                txtGateway.Text = item.SubItems[GATEWAY_INDEX].Text;
+                if (item.SubItems[DHCP_INDEX].Text == "True") chkDynamicIP.Checked = true;
                 else chkDynamicIP.Checked = false;
 
                 CheckDynamicIP();

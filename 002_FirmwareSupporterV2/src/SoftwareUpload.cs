@@ -139,7 +139,7 @@ namespace OBLARIA.MellaLix
                     ComTCP comTCP = new ComTCP(unit.IP);
                     comTCP.Timeout = 10000;
 
-                    comTCP.Command(1, 0, null, 0, 0, out serialBytes, true);
+                    comTCP.Command((ushort)Command.GetSerialNo, 0, null, 0, 0, out serialBytes, true);
 
                     if (serialBytes != null && serialBytes.Length == 8 && BCD.BCD2String(serialBytes, 0, 8) == unit.Serial)     
                     {
