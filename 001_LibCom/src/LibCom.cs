@@ -56,13 +56,11 @@ namespace DALRIVIO.LibCom
 		public string ConfigReadByte(object[] path, string defval)
 		{
 			Config.ConfigPath p = ListToPath(path);
-			byte res;
 			byte[] arr = new byte[1];
 
 			if (defval.Length == 2 && p != null)
 			{
-				res = Config.ReadByte(conn, p, HexStrToArr(defval)[0]);
-				arr[0] = res;
+				arr[0] = Config.ReadByte(conn, p, HexStrToArr(defval)[0]);
 				return HexStr(arr);
 			}
 			else
@@ -137,7 +135,7 @@ namespace DALRIVIO.LibCom
             Config.ConfigPath p = ListToPath(path);
 			int res = -1;
 			if (p != null)
-				res =Config.WriteFloat(conn, p, (float)data);
+				res =Config.WriteFloat(conn, p, data);
 			if (res != 0)
 				return false;
 			return true;
@@ -225,13 +223,11 @@ namespace DALRIVIO.LibCom
 		public string StatusReadByte(object[] path, string defval)
 		{
 			Config.ConfigPath p = ListToPath(path);
-			byte res;
 			byte[] arr = new byte[1];
 
 			if (defval.Length == 2 && p != null)
 			{
-				res = Status.ReadByte(conn, p, HexStrToArr(defval)[0]);
-				arr[0] = res;
+				arr[0] = Status.ReadByte(conn, p, HexStrToArr(defval)[0]);
     			return HexStr(arr);
 			}
 			else
@@ -584,8 +580,8 @@ namespace DALRIVIO.LibCom
 
 			sequence++;
 
-			Endian.BE.Write16(header, 0, (ushort)module);
-			Endian.BE.Write16(header, 2, (ushort)command);
+			Endian.BE.Write16(header, 0, module);
+			Endian.BE.Write16(header, 2, command);
 			header[6] = 0x00;	// No ACK, no router addressing
 			header[7] = sequence;
 

@@ -85,7 +85,6 @@ namespace OBLARIA.MellaLix
         {
             bool done = false;
             Unit u = (Unit)param;
-            byte[] entFile = null;
             List<byte[]> entFiles = new List<byte[]>();
             int result = -1;
 
@@ -158,8 +157,7 @@ namespace OBLARIA.MellaLix
                         {
                             try
                             {
-                                entFile = File.ReadAllBytes(ef);
-                                entFiles.Add(entFile);
+                                entFiles.Add(File.ReadAllBytes(ef));
                             }
                             catch (Exception)
                             {

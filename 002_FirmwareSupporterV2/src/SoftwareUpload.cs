@@ -124,7 +124,6 @@ namespace OBLARIA.MellaLix
         {
             bool error = false;
             Unit unit = (Unit)param;
-            byte[] upfile = null;
             List<byte[]> upFiles = new List<byte[]>();
             int retVal = -1;
 
@@ -192,8 +191,7 @@ namespace OBLARIA.MellaLix
                 {
                     try
                     {
-                        upfile = File.ReadAllBytes(file);
-                        upFiles.Add(upfile);
+                        upFiles.Add(File.ReadAllBytes(file));
                     }
                     catch (Exception)
                     {

@@ -109,7 +109,7 @@ namespace DALRIVIO.LibCom.Wrappers
       byte[] recv;
       if ((com.Command(10, 0, path.Path, path.Length, out recv) == -1) || (recv.Length < 1))
         return defval;
-      return (byte)recv[0];
+      return recv[0];
     }
 
     public static ushort ReadShort(Com com, ConfigPath path, ushort defval)
@@ -117,8 +117,7 @@ namespace DALRIVIO.LibCom.Wrappers
       byte[] recv;
       if ((com.Command(10, 0, path.Path, path.Length, out recv) == -1) || (recv.Length < 2))
         return defval;
-      ushort result = (ushort)(recv[0] + (recv[1] << 8));
-      return result;
+      return (ushort)(recv[0] + (recv[1] << 8));
     }
 
     public static uint ReadLong(Com com, ConfigPath path, uint defval)

@@ -159,7 +159,7 @@ namespace DALRIVIO.LibCom.Wrappers
       byte[] recv;
       if ((com.Command(28, 0, path.Path, path.Length, out recv) == -1) || (recv.Length < 1))
         return defval;
-      return (byte)recv[0];
+      return recv[0];
     }
 
     public static ushort ReadShort(Com com, RegistryPath path, ushort defval)
@@ -167,8 +167,7 @@ namespace DALRIVIO.LibCom.Wrappers
       byte[] recv;
       if ((com.Command(28, 0, path.Path, path.Length, out recv) == -1) || (recv.Length < 2))
         return defval;
-      ushort result = (ushort)(recv[0] + (recv[1] << 8));
-      return result;
+      return (ushort)(recv[0] + (recv[1] << 8));
     }
 
     public static uint ReadLong(Com com, RegistryPath path, uint defval)
@@ -218,7 +217,6 @@ namespace DALRIVIO.LibCom.Wrappers
     {
       byte[] buffer = new byte[path.Length + 2];
       path.Path.CopyTo(buffer, 0);
-      buffer[path.Length] = (byte)(data & 0x00FF);
       buffer[path.Length] = (byte)(data & 0x00FF);
       buffer[path.Length + 1] = (byte)(data >> 8);
       return com.Command(28, 1, buffer, buffer.Length);
